@@ -3,7 +3,6 @@ using Android.Content;
 using Android.Graphics;
 using Android.Media;
 using Android.OS;
-using Android.Util;
 using CricketApp.Droid;
 using Firebase.Iid;
 using Firebase.Messaging;

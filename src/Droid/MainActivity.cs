@@ -5,7 +5,6 @@ using Android.Support.V7.App;
 using Android.Runtime;
 using Android.Widget;
 using Android.Views;
-using Java.Security;
 using System;
 using Android.Graphics;
 using CricketApp.Helpers;

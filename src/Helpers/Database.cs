@@ -273,7 +273,7 @@ namespace CricketApp.Helpers
                 {
                     bool Find = false;
 
-                    var dbschema = db.Query<RestColumn>(string.Format("PRAGMA table_info('{0}')", table));
+                    var dbschema = db.Query<RestTable>(string.Format("PRAGMA table_info('{0}')", table));
                     if (dbschema != null && dbschema.Count > 0)
                     {
                         var dbtable = dbschema.Where(x => x.name.ToLower() == column.ToLower()).FirstOrDefault();

@@ -123,7 +123,7 @@ namespace CricketApp.Helpers
         public static string SaveText(string filename, string text)
         {
             var path = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), filename);
-            using (StreamWriter writer = new StreamWriter(path, true))
+            using (StreamWriter writer = new StreamWriter(path, false))
             {
                 writer.Write(text);
                 writer.Close();
@@ -155,8 +155,8 @@ namespace CricketApp.Helpers
             {
                 Intent intent = new Intent(Intent.ActionEdit)
                 .SetType("vnd.android.cursor.item/event")
-                .PutExtra("dtstart", startTime.Ticks)
-                .PutExtra("dtend", startTime.AddHours(1).Ticks)
+                .PutExtra("dtstart", new DateTimeOffset(startTime).ToUnixTimeMilliseconds())
+                .PutExtra("dtend", new DateTimeOffset(startTime.AddHours(1)).ToUnixTimeMilliseconds())
                 .PutExtra("title", title)
                 .PutExtra("calendar_color", Android.Graphics.Color.Rgb(158, 1, 26))
                 .PutExtra("description", description)

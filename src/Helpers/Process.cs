@@ -139,7 +139,8 @@ namespace CricketApp.Helpers
             {
                 List<CricketMode> cricketModes = Database.CricketModeList();
                 List<CricketInfo> cricketInfos = Database.CricketInfoList();
-                RestMaster restMaster = new RestMaster() { CurrentMode = data, CricketModes = cricketModes, CricketInfos = cricketInfos };
+                List<CricketVideo> cricketVideos = Database.CricketVideoList();
+                RestMaster restMaster = new RestMaster() { CurrentMode = data, CricketModes = cricketModes, CricketInfos = cricketInfos, CricketVideos = cricketVideos };
                 output = JsonConvert.SerializeObject(restMaster);
             }
             else if (mode == 3)//Calendar

@@ -180,6 +180,62 @@ namespace CricketApp.Services
     {
         public string name { get; set; }
     }
+    public class sqlite_master
+    {
+        public string type { get; set; }
+        public string name { get; set; }
+    }
+    /// <summary>
+    /// Page requests that JavaScriptListener handles itself; their numbers are ones ProcessMode
+    /// does not use.
+    /// </summary>
+    public enum CS2JS
+    {
+        Exit = 101,
+        PNRComplete = 102,
+        Cancel = 103
+    }
+    public class CalendarData
+    {
+        public DateTime StartDate { get; set; }
+        public string Title { get; set; }
+        public string Detail { get; set; }
+        public string Location { get; set; }
+    }
+    public class RestCricketMode
+    {
+        public long Id { get; set; }
+        public string Name { get; set; }
+        public bool Activated { get; set; }
+        public bool Deleted { get; set; }
+    }
+    public class RestCricketInfo
+    {
+        public long Id { get; set; }
+        public string Name { get; set; }
+        public string Url { get; set; }
+        public string ImagePath { get; set; }
+        public string ImageUrl { get; set; }
+        public long Mode { get; set; }
+        public long Sequence { get; set; }
+        public bool IsRedirect { get; set; }
+        public bool ShowImage { get; set; }
+        public bool Activated { get; set; }
+        public bool Deleted { get; set; }
+    }
+    public class RestCricketVideo
+    {
+        public long Id { get; set; }
+        public string Name { get; set; }
+        public string Title { get; set; }
+        public string Content { get; set; }
+        public string URL { get; set; }
+        public string Duration { get; set; }
+        public string ImageURL { get; set; }
+        public string VideoURL { get; set; }
+        public DateTime PublishDate { get; set; }
+        public bool Status { get; set; }
+    }
     /// <summary>
     /// Payload of one content sync. Success and Msg report the outcome, and CurrentMode is a string
     /// here.
