@@ -1,11 +1,13 @@
 // Replacement for the app's content server: registers devices, hands out the settings and the
 // endpoint names, serves the modes, infos and videos changed since a sync date, takes token
 // updates and serves files, all from the JSON data file named first on the command line
-// (README.md gives its form). Each request served prints one line.
+// (README.md gives its form). Registered devices are kept beside it in NAME.devices.json. Each
+// request served prints one line.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.Json;
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
@@ -19,7 +21,8 @@ using Microsoft.Extensions.Logging;
 var dataPath = Path.GetFullPath(args[0]);
 var data = JsonNode.Parse(File.ReadAllText(dataPath)).AsObject();
 var filesDir = Path.Combine(Path.GetDirectoryName(dataPath), (string)data["Files"] ?? "files");
-var devices = new Dictionary<string, string>();
+var devicesPath = Path.ChangeExtension(dataPath, ".devices.json");
+var devices = File.Exists(devicesPath) ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(devicesPath)) : new Dictionary<string, string>();
 
 var builder = WebApplication.CreateBuilder(args.Skip(1).ToArray());
 builder.Logging.ClearProviders();
@@ -43,6 +46,7 @@ app.MapPost("/base/api/{name}", async (string name, HttpRequest request) =>
         {
             Print($"register {deviceId} ({(devices.ContainsKey(deviceId) ? "known" : "new")}): type {body["DeviceType"]}, version {body["DeviceVersion"]}, token {token ?? "unchanged"}");
             devices[deviceId] = token ?? devices.GetValueOrDefault(deviceId);
+            File.WriteAllText(devicesPath, JsonSerializer.Serialize(devices));
         }
         var settings = data["Settings"].DeepClone().AsObject();
         foreach (var counter in new[] { "ModeCounter", "InfoCounter", "VideoCounter" })
@@ -57,7 +61,10 @@ app.MapPost("/base/api/{name}", async (string name, HttpRequest request) =>
         {
             known = devices.ContainsKey(deviceId ?? "");
             if (known)
+            {
                 devices[deviceId] = (string)body["DeviceToken"];
+                File.WriteAllText(devicesPath, JsonSerializer.Serialize(devices));
+            }
         }
         Print($"updatetoken {deviceId}: {body["DeviceToken"]}{(known ? "" : " refused, unknown device")}");
         return Results.Json(new { Message = known ? "Token updated" : "Unknown device", Status = known });

@@ -85,9 +85,12 @@ namespace CricketApp.Tests
         readonly Process process;
         readonly List<string> lines = new List<string>();
 
-        public Server(JObject data)
+        /// <summary>
+        /// Starts the server on the data, in dir when it is given again: a restart.
+        /// </summary>
+        public Server(JObject data, string dir = null)
         {
-            var dir = Directory.CreateTempSubdirectory("cricket-server-").FullName;
+            Dir = dir = dir ?? Directory.CreateTempSubdirectory("cricket-server-").FullName;
             Directory.CreateDirectory(Path.Combine(dir, "files"));
             File.WriteAllText(Path.Combine(dir, "files", "notes.txt"), "Toss at nine.");
             File.WriteAllBytes(Path.Combine(dir, "files", "logo.png"), new byte[] { 137, 80, 78, 71 });
@@ -109,6 +112,7 @@ namespace CricketApp.Tests
         }
 
         public int Port { get; }
+        public string Dir { get; }
 
         public static JObject Data()
         {
