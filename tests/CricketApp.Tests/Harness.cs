@@ -32,8 +32,8 @@ namespace CricketApp.Tests
         {
             var start = Start("Device", dataDir);
             start.Environment["HTTP_PROXY"] = "http://127.0.0.1:" + (server?.Port ?? 1);
-            start.Environment.Remove("NO_PROXY");
-            start.Environment.Remove("no_proxy");
+            foreach (var name in new[] { "http_proxy", "NO_PROXY", "no_proxy" })
+                start.Environment.Remove(name);
             using (var process = Process.Start(start))
             {
                 process.StandardInput.Write(commands + "\nquit\n");
