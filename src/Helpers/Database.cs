@@ -16,7 +16,7 @@ namespace CricketApp.Helpers
     /// </summary>
     public class Database
     {
-        static object locker;
+        static object locker = new object();
 
         static SQLiteConnection _db;
 

@@ -64,7 +64,7 @@ namespace CricketApp.Tests
         [Fact]
         public void StoredNotificationsComeNewestFirst()
         {
-            var output = Phone.Run(Phone.NewDataDir(), "js -1#\njs 93#\n"
+            var output = Phone.Run(Phone.NewDataDir(), "js 93#\n"
                 + "js 94#[{\"Id\":1,\"Message\":\"Toss\",\"PushTime\":\"2026-12-14 09:00\",\"img\":\"\"},{\"Id\":2,\"Message\":\"Result\",\"PushTime\":\"2026-12-14 18:00\",\"img\":\"\"}]\n"
                 + "js 95#\njs 97#");
 
