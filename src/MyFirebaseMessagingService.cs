@@ -26,10 +26,8 @@ public class MyFirebaseMessagingService : FirebaseMessagingService
             //Pnr Reminder
             if (msg.Data.ContainsKey("pnreminder"))
             {
-                // Unlike the plain branch, this indexes "title" and "msg" without checking the key
-                // exists, so a reminder missing either key throws KeyNotFoundException.
-                string title = msg.Data["title"] != null ? msg.Data["title"].ToString() : string.Empty;
-                string body = msg.Data["msg"] != null ? msg.Data["msg"].ToString() : string.Empty;
+                string title = msg.Data.ContainsKey("title") && msg.Data["title"] != null ? msg.Data["title"].ToString() : string.Empty;
+                string body = msg.Data.ContainsKey("msg") && msg.Data["msg"] != null ? msg.Data["msg"].ToString() : string.Empty;
 
                 this.SendNotification(title, body, msg.Data["pnrnumber"].ToString());
 
@@ -48,8 +46,8 @@ public class MyFirebaseMessagingService : FirebaseMessagingService
                 // here matches.
                 if (msg.Data.ContainsKey("pnrstatus"))
                 {
-                    string title = msg.Data["title"] != null ? msg.Data["title"].ToString() : string.Empty;
-                    string body = msg.Data["msg"] != null ? msg.Data["msg"].ToString() : string.Empty;
+                    string title = msg.Data.ContainsKey("title") && msg.Data["title"] != null ? msg.Data["title"].ToString() : string.Empty;
+                    string body = msg.Data.ContainsKey("msg") && msg.Data["msg"] != null ? msg.Data["msg"].ToString() : string.Empty;
 
                     this.SendNotification(title, body, msg.Data["pnrnumber"].ToString());
 
@@ -87,8 +85,8 @@ public class MyFirebaseMessagingService : FirebaseMessagingService
         intent.AddFlags(ActivityFlags.ClearTop);
 
         // Request code 0 with OneShot: the pending intent can be sent once, and every notification
-        // here uses the same request code.
-        var pendingIntent = PendingIntent.GetActivity(this, 0, intent, PendingIntentFlags.OneShot);
+        // here uses the same request code, so UpdateCurrent puts this message's extras in it.
+        var pendingIntent = PendingIntent.GetActivity(this, 0, intent, PendingIntentFlags.OneShot | PendingIntentFlags.UpdateCurrent);
 
         var defaultSoundUri = RingtoneManager.GetDefaultUri(RingtoneType.Notification);
 

@@ -1,6 +1,8 @@
 // Stand-in for Mono.Android's Android.App: activities, services, pending intents, alarms and
 // notifications, run by DeviceHost.
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using Android.Content;
 using Android.Content.PM;
 using Android.Graphics;
@@ -130,32 +132,73 @@ namespace Android.App
         UpdateCurrent = 0x8000000
     }
 
+    /// <summary>
+    /// As on Android, asking again for a pending intent equal to one not yet cancelled (extras
+    /// aside) gives that one, with its old extras unless UpdateCurrent or CancelCurrent is set.
+    /// </summary>
     public sealed class PendingIntent : Java.Lang.Object
     {
+        static readonly List<PendingIntent> live = new List<PendingIntent>();
         readonly bool broadcast;
         readonly int requestCode;
+        readonly bool oneShot;
+        bool cancelled;
 
-        PendingIntent(Intent intent, bool broadcast, int requestCode)
+        PendingIntent(Intent intent, bool broadcast, int requestCode, PendingIntentFlags flags)
         {
             Intent = intent;
             this.broadcast = broadcast;
             this.requestCode = requestCode;
+            oneShot = flags.HasFlag(PendingIntentFlags.OneShot);
         }
 
-        internal Intent Intent { get; }
+        internal Intent Intent { get; private set; }
 
         public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags)
         {
-            return new PendingIntent(intent, false, requestCode);
+            return Get(new PendingIntent(intent, false, requestCode, flags), flags);
         }
 
         public static PendingIntent GetBroadcast(Context context, int requestCode, Intent intent, PendingIntentFlags flags)
         {
-            return new PendingIntent(intent, true, requestCode);
+            return Get(new PendingIntent(intent, true, requestCode, flags), flags);
         }
 
+        static PendingIntent Get(PendingIntent asked, PendingIntentFlags flags)
+        {
+            lock (live)
+            {
+                var existing = live.FirstOrDefault(p => p.Equals(asked));
+                if (existing != null && !flags.HasFlag(PendingIntentFlags.CancelCurrent))
+                {
+                    if (flags.HasFlag(PendingIntentFlags.UpdateCurrent))
+                        existing.Intent = asked.Intent;
+                    return existing;
+                }
+                existing?.Cancel();
+                live.Add(asked);
+                return asked;
+            }
+        }
+
+        void Cancel()
+        {
+            cancelled = true;
+            live.Remove(this);
+        }
+
+        /// <summary>
+        /// A cancelled pending intent does nothing; a one-shot one is cancelled once sent.
+        /// </summary>
         public void Send()
         {
+            lock (live)
+            {
+                if (cancelled)
+                    return;
+                if (oneShot)
+                    Cancel();
+            }
             if (broadcast)
                 DeviceHost.SendBroadcast(Intent);
             else
@@ -164,7 +207,7 @@ namespace Android.App
 
         public override bool Equals(object obj)
         {
-            return obj is PendingIntent other && other.broadcast == broadcast && other.requestCode == requestCode
+            return obj is PendingIntent other && other.broadcast == broadcast && other.requestCode == requestCode && other.oneShot == oneShot
                 && other.Intent.Component == Intent.Component && other.Intent.Action == Intent.Action;
         }
 

@@ -14,7 +14,9 @@ namespace CricketApp.Tests
                 "push pnrnumber=124;pnrtime=10:00;pnrstatus=CNF;title=Status;msg=Confirmed",
                 "push pnrnumber=125",
                 "push pnrnumber=126;pnrtime=10:00",
-                "push msg=only"));
+                "push msg=only",
+                "push pnrnumber=127;pnreminder=1;msg=Untitled",
+                "push pnrnumber=128;pnrtime=10:00;pnrstatus=CNF;title=Status"));
 
             var notifications = output.Split('\n').Where(l => l.StartsWith("notification")).ToArray();
             Assert.Equal(new[]
@@ -22,7 +24,9 @@ namespace CricketApp.Tests
                 "notification 0: Hi / Hello (tap opens {component=CricketApp.Droid.MainActivity flags=ClearTop extras={check=True}})",
                 "notification 0: T / M (tap opens {component=CricketApp.Droid.MainActivity flags=ClearTop extras={check=True, pnrnumber=123}})",
                 "notification 0: Status / Confirmed (tap opens {component=CricketApp.Droid.MainActivity flags=ClearTop extras={check=True, pnrnumber=124}})",
-                "notification 0:  / only (tap opens {component=CricketApp.Droid.MainActivity flags=ClearTop extras={check=True}})"
+                "notification 0:  / only (tap opens {component=CricketApp.Droid.MainActivity flags=ClearTop extras={check=True}})",
+                "notification 0:  / Untitled (tap opens {component=CricketApp.Droid.MainActivity flags=ClearTop extras={check=True, pnrnumber=127}})",
+                "notification 0: Status /  (tap opens {component=CricketApp.Droid.MainActivity flags=ClearTop extras={check=True, pnrnumber=128}})"
             }, notifications);
         }
 

@@ -38,7 +38,7 @@ namespace CricketApp.Tests
         {
             var dataDir = Phone.NewDataDir();
 
-            var output = Phone.Run(dataDir, "push pnrnumber=123;pnreminder=1;title=T;msg=M\ntap\njs 0#0\njs 0#0\npush title=Hi\ntap");
+            var output = Phone.Run(dataDir, "push pnrnumber=122;pnreminder=1;title=T;msg=M\npush pnrnumber=123;pnreminder=1;title=T;msg=M\ntap\njs 0#0\njs 0#0\npush title=Hi\ntap");
 
             Assert.Contains("activity started: {component=CricketApp.Droid.MainActivity flags=ClearTop extras={check=True, pnrnumber=123}}", output);
             var answers = Phone.Answers(output, 0);
