@@ -302,9 +302,9 @@ namespace CricketApp.Helpers
                         }
                     }
                 }
-                // Status can be true with Response null, in which case the Response reads below
-                // throw.
-                if (responseWrapper != null && responseWrapper.Status)
+                // Status true with Response null is a failure too: the settings below come from
+                // Response.
+                if (responseWrapper != null && responseWrapper.Status && responseWrapper.Response != null)
                 {
                     if (Application.Current.Properties.ContainsKey("siteUrlValue"))
                         Application.Current.Properties["siteUrlValue"] = responseWrapper.Url;
@@ -335,9 +335,8 @@ namespace CricketApp.Helpers
                     else
                         Application.Current.Properties.Add("SyncTime", responseWrapper.Response.SyncTime);
 
-                    // Server and local sync times are stored only on first registration; later
-                    // syncs leave them unchanged, so mode -1 measures the interval from that first
-                    // sync.
+                    // Server and local sync times are stored here only on first registration; later
+                    // syncs record them in StartSync once their fetches are done.
                     if (isDirect)//if new device
                     {
                         if (Application.Current.Properties.ContainsKey("Serverdate"))

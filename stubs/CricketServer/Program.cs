@@ -48,9 +48,12 @@ app.MapPost("/base/api/{name}", async (string name, HttpRequest request) =>
             devices[deviceId] = token ?? devices.GetValueOrDefault(deviceId);
             File.WriteAllText(devicesPath, JsonSerializer.Serialize(devices));
         }
-        var settings = data["Settings"].DeepClone().AsObject();
+        var settings = data["Settings"]?.DeepClone().AsObject();
         foreach (var counter in new[] { "ModeCounter", "InfoCounter", "VideoCounter" })
-            settings[counter] = (string)data[counter];
+        {
+            if (settings != null)
+                settings[counter] = (string)data[counter];
+        }
         var site = $"{request.Scheme}://{request.Host}/base/api/";
         return Results.Text(new JsonObject { ["Url"] = site, ["ServerDate"] = DateTime.Now, ["DeviceId"] = deviceId, ["Status"] = true, ["Response"] = settings }.ToJsonString(), "application/json");
     }

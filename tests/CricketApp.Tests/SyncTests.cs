@@ -83,6 +83,19 @@ namespace CricketApp.Tests
         }
 
         [Fact]
+        public void AppLoadStillAnswersWhenTheServerSendsNoSettings()
+        {
+            var data = Server.Data();
+            data.Remove("Settings");
+            using (var server = new Server(data))
+            {
+                var output = Phone.Run(Phone.NewDataDir(), "js -1#\njs 0#1", server);
+
+                Assert.Null((string)JObject.Parse(Phone.Answers(output, 0).Single())["siteUrlValue"]);
+            }
+        }
+
+        [Fact]
         public void TheMenuHandsOnTheStoredModesInfosAndVideosWithTheCurrentMode()
         {
             using (var server = new Server(Server.Data()))
