@@ -51,7 +51,7 @@ namespace CricketApp.Helpers
             string pageContent = "";
             try
             {
-                var httpClient = new HttpClient();
+                using var httpClient = new HttpClient(new HttpClientHandler() { AutomaticDecompression = isGzip ? DecompressionMethods.GZip | DecompressionMethods.Deflate : DecompressionMethods.None });
                 // Adds a custom header named "method"; the HTTP verb is always POST regardless of
                 // this value.
                 httpClient.DefaultRequestHeaders.Add("method", method);
@@ -72,7 +72,7 @@ namespace CricketApp.Helpers
                 if (isJson)
                     mediaType = "application/json";
                 var content = new StringContent(postData, Encoding.UTF8, mediaType);
-                var response = await httpClient.PostAsync(url, content,token).ConfigureAwait(false);
+                using var response = await httpClient.PostAsync(url, content,token).ConfigureAwait(false);
                 // A non-success status returns "" rather than "Error", so callers must treat both
                 // as failure.
                 if (response.IsSuccessStatusCode)
@@ -111,7 +111,7 @@ namespace CricketApp.Helpers
         {
             try
             {
-                HttpClient client = new HttpClient();
+                using HttpClient client = new HttpClient();
                 var data = client.GetByteArrayAsync(url).Result;
                 var newData = Convert.ToBase64String(data);
                 return "data:image/jpeg;base64," + newData;
@@ -122,19 +122,19 @@ namespace CricketApp.Helpers
             }
         }
         /// <summary>
-        /// Saves the downloaded text under fileName and returns the saved path. Only
-        /// AmbiguousMatchException is caught; network failures propagate to the caller.
+        /// Saves the downloaded text under fileName and returns the saved path, or "" on any
+        /// failure.
         /// </summary>
         public static string DownloadData(string url, string fileName)
         {
             try
             {
-                HttpClient client = new HttpClient();
+                using HttpClient client = new HttpClient();
                 var data = client.GetStringAsync(url).Result;
                 var filePath = NativeHelper.SaveText(fileName, data);
                 return filePath;
             }
-            catch (System.Reflection.AmbiguousMatchException)
+            catch (Exception)
             {
                 return string.Empty;
             }

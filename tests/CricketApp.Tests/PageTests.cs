@@ -100,10 +100,11 @@ namespace CricketApp.Tests
                 var dataDir = Phone.NewDataDir();
                 var request = "js 96#{\"URL\":\"http://www.cricketapi.example/notes.txt\",\"Title\":\"Notes\"}";
 
-                var output = Phone.Run(dataDir, request + "\n" + request, server);
+                var output = Phone.Run(dataDir, request + "\n" + request + "\njs 96#{\"URL\":\"http://www.cricketapi.example/gone.txt\"}", server);
 
                 var path = Path.Combine(dataDir, "notes.txt");
-                Assert.All(Phone.Answers(output, 96), a => Assert.Equal(path, (string)JObject.Parse(a)["URL"]));
+                var answers = Phone.Answers(output, 96);
+                Assert.Equal(new[] { path, path, "" }, answers.Select(a => (string)JObject.Parse(a)["URL"]));
                 Assert.Equal("Toss at nine.", File.ReadAllText(path));
             }
         }
