@@ -21,15 +21,18 @@ namespace CricketApp.Helpers
         static SQLiteConnection _db;
 
         /// <summary>
-        /// Opens the connection lazily on first use.
+        /// Opens the connection lazily on first use, under the lock so only one is opened.
         /// </summary>
         private static SQLiteConnection db
         {
             get
             {
-                if (_db == null)
+                lock (locker)
                 {
-                    GetConnection();
+                    if (_db == null)
+                    {
+                        GetConnection();
+                    }
                 }
                 return _db;
             }
@@ -37,13 +40,11 @@ namespace CricketApp.Helpers
         }
 
         /// <summary>
-        /// Replaces the connection and also creates a new lock object, so callers holding the old
-        /// lock no longer exclude new ones.
+        /// Replaces the connection; the lock object stays the same.
         /// </summary>
         public static void GetConnection()
         {
             _db = new SQLiteConnection(NativeHelper.GetLocalFilePath("CricketData.sqlite", false), true);
-            locker = new object();
         }
 
         public static void StartSync(string DeviceId, int DeviceType, bool IsDirect, ResponseWrapper response, DateTime SyncDate)
@@ -253,7 +254,7 @@ namespace CricketApp.Helpers
         {
             lock (locker)
             {
-                return db.Query<RestCricketInfo>("select I.Id,I.Name,I.Code,I.Mode,I.Sequence,I.Type,I.Activated,I.Deleted, M.Name as ModeName from RailwayInfo I join RailwayMode M on I.Mode=M.ModeId").ToList();
+                return db.Query<RestCricketInfo>("select I.Id,I.Name,I.Url,I.Mode,I.Sequence,I.Activated,I.Deleted, M.Name as ModeName from CricketInfo I join CricketMode M on I.Mode=M.ModeId").ToList();
             }
         }
 
