@@ -37,21 +37,21 @@ namespace CricketApp.Helpers
         }
 
         /// <summary>
-        /// Runs synchronously despite its name. With an empty Properties nothing is written, so
-        /// stale keys stay stored.
+        /// Runs synchronously despite its name. Storage is cleared first, so it holds exactly the
+        /// keys in Properties.
         /// </summary>
         public void SavePropertiesAsync()
         {
-            if (Properties != null && Properties.Count > 0)
+            if (Properties != null)
             {
                 ISharedPreferencesEditor editor = PreferenceManager.GetDefaultSharedPreferences(CricketApp.Droid.MainActivity.Current).Edit();
+                editor.Clear();
 
                 foreach (var item in Properties)
                 {
                     editor.PutString(item.Key, item.Value.ToString());
                 }
-                // Flag keys dropped from Properties are removed from storage; other removed keys
-                // remain stored.
+                // Flag keys dropped from Properties are removed from storage.
                 if (!Properties.ContainsKey("WithMode"))
                 {
                     editor.Remove("WithMode");

@@ -182,6 +182,7 @@ namespace Android.Content
     {
         ISharedPreferencesEditor PutString(string key, string value);
         ISharedPreferencesEditor Remove(string key);
+        ISharedPreferencesEditor Clear();
         void Apply();
         bool Commit();
     }
@@ -194,6 +195,7 @@ namespace Android.Content
         static readonly object fileLock = new object();
         readonly string path;
         readonly Dictionary<string, string> edits = new Dictionary<string, string>();
+        bool clear;
 
         public SharedPreferences(string name)
         {
@@ -225,6 +227,15 @@ namespace Android.Content
             return this;
         }
 
+        /// <summary>
+        /// As on Android, the clearing is done first at commit, whatever the order of the calls.
+        /// </summary>
+        public ISharedPreferencesEditor Clear()
+        {
+            clear = true;
+            return this;
+        }
+
         public void Apply()
         {
             Commit();
@@ -234,7 +245,7 @@ namespace Android.Content
         {
             lock (fileLock)
             {
-                var stored = Read();
+                var stored = clear ? new Dictionary<string, string>() : Read();
                 foreach (var edit in edits)
                 {
                     if (edit.Value == null)
