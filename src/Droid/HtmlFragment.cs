@@ -3,6 +3,7 @@ using Android.Support.V4.App;
 using Android.Views;
 using CricketApp.Services;
 using CricketApp.Helpers;
+using Newtonsoft.Json;
 
 namespace CricketApp.Droid
 {
@@ -15,19 +16,21 @@ namespace CricketApp.Droid
             base.OnAttach(context);
         }
         /// <summary>
-        /// webData is held only in the field, not in the Bundle, so a fragment recreated by the
-        /// system has a null webData.
+        /// webData is also kept in the arguments Bundle, so a fragment recreated by the system
+        /// reads it back.
         /// </summary>
         public static Fragment newInstance(Bundle bundle, HTML_RequestData data)
         {
             HtmlFragment fragment = new HtmlFragment();
-            if (bundle != null)
-                fragment.Arguments = bundle;
+            bundle = bundle ?? new Bundle();
+            bundle.PutString("webData", JsonConvert.SerializeObject(data));
+            fragment.Arguments = bundle;
             fragment.webData = data;
             return fragment;
         }
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
+            webData = webData ?? JsonConvert.DeserializeObject<HTML_RequestData>(Arguments.GetString("webData"));
             // The view is cached so returning from the back stack does not reload the page or the
             // ads.
             if (view == null)

@@ -21,6 +21,11 @@ namespace Android.OS
             Put(key, value);
         }
 
+        public string GetString(string key)
+        {
+            return Get(key) as string;
+        }
+
         internal void Put(string key, object value)
         {
             values[key] = value;
