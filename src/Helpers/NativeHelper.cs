@@ -140,11 +140,10 @@ namespace CricketApp.Helpers
                 Android.Content.Intent alarmIntent = new Android.Content.Intent(XApplication.Context, typeof(XAlarmListener));
                 alarmIntent.PutExtra("message", message);
                 alarmIntent.PutExtra("title", alarm.alarmpnr);
-                PendingIntent pendingIntent = PendingIntent.GetBroadcast(XApplication.Context, 0, alarmIntent, PendingIntentFlags.UpdateCurrent);
+                PendingIntent pendingIntent = PendingIntent.GetBroadcast(XApplication.Context, (int)alarm.id, alarmIntent, PendingIntentFlags.UpdateCurrent);
                 AlarmManager alarmManager = (AlarmManager)XApplication.Context.GetSystemService(Context.AlarmService);
                 var diff = dateTime - DateTime.Now;
-                int minutes = (int)Math.Abs(diff.TotalMinutes);
-                alarmManager.Set(AlarmType.ElapsedRealtimeWakeup, SystemClock.ElapsedRealtime() + minutes * 60000, pendingIntent);
+                alarmManager.Set(AlarmType.ElapsedRealtimeWakeup, SystemClock.ElapsedRealtime() + Convert.ToInt64(diff.TotalMilliseconds), pendingIntent);
             });
         }
 
@@ -364,7 +363,6 @@ namespace CricketApp.Helpers
             interstitialAd.AdListener = listener;
             var request = new AdRequest.Builder().Build();
             interstitialAd.LoadAd(request);
-            listener.OnAdLoaded();
         }
 
 
@@ -409,7 +407,7 @@ namespace CricketApp.Helpers
                     {
                         try
                         {
-                            XApplication.Context.Assets.Open("www/" + url);
+                            XApplication.Context.Assets.Open("www/" + url).Dispose();
                             page_found = true;
                             string HTML_String = string.Format("<html><body><img src='{0}' style='width:100%;'/></body></html>", url);
                             webView.LoadDataWithBaseURL("file:///android_asset/www/", HTML_String, "text/html", "UTF-8", null);
