@@ -49,9 +49,9 @@ app.MapPost("/base/api/{name}", async (string name, HttpRequest request) =>
             File.WriteAllText(devicesPath, JsonSerializer.Serialize(devices));
         }
         var settings = data["Settings"]?.DeepClone().AsObject();
-        foreach (var counter in new[] { "ModeCounter", "InfoCounter", "VideoCounter" })
+        if (settings != null)
         {
-            if (settings != null)
+            foreach (var counter in new[] { "ModeCounter", "InfoCounter", "VideoCounter" })
                 settings[counter] = (string)data[counter];
         }
         var site = $"{request.Scheme}://{request.Host}/base/api/";
