@@ -475,7 +475,7 @@ namespace CricketApp.Helpers
             {
                 // With mode 97 only the listed columns are read, so Activated, Deleted, Image and
                 // the other unlisted fields keep their defaults.
-                if (mode == 97)
+                if (mode == (int)Enums.ProcessMode.load_Notification)
                     return db.Query<AlertAnnouncementData>("Select Id,DateTime,_id,Message,Page,PushTime,Type,Url,txt from AlertAnnouncementData").OrderByDescending(x => x.PushTime).ThenByDescending(x => x.Id).ToList();
                 return db.Table<AlertAnnouncementData>().OrderByDescending(x => x.PushTime).ThenByDescending(x => x.Id).ToList();
             }

@@ -170,7 +170,7 @@ namespace CricketApp.Helpers
             MainActivity activity = MainActivity.Current;
             activity.RunOnUiThread(() =>
             {
-                if (obj.Type == 1)
+                if (obj.Type == (int)Enums.ShareOptions.Email)
                 {
                     Intent email = new Intent(Android.Content.Intent.ActionSend);
                     if (email != null)
@@ -182,7 +182,7 @@ namespace CricketApp.Helpers
                         activity.StartActivity(Intent.CreateChooser(email, "Email:"));
                     }
                 }
-                else if (obj.Type == 2)
+                else if (obj.Type == (int)Enums.ShareOptions.Whatsapp)
                 {
                     Intent waIntent = new Intent(Android.Content.Intent.ActionSend);
                     var whatsappInstalledOrNot = activity.ApplicationContext.PackageManager.GetLaunchIntentForPackage("com.whatsapp");
@@ -198,7 +198,7 @@ namespace CricketApp.Helpers
                         ShowToast("Whatsapp is not installed on the device");
                     }
                 }
-                else if (obj.Type == 3)
+                else if (obj.Type == (int)Enums.ShareOptions.SMS)
                 {
                     Android.Net.Uri uri = Android.Net.Uri.Parse("smsto:");
                     Intent sharingIntent = new Intent(Intent.ActionSendto, uri);

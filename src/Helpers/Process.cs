@@ -36,7 +36,7 @@ namespace CricketApp.Helpers
 
             // Returns "1" when a full sync is needed and "0" otherwise; mode 0 then passes that
             // string back in as data.
-            if (mode == -1)
+            if (mode == (int)Enums.ProcessMode.CallSync)
             {
                 CheckSync();
                 // A version change or a missing site URL forces a sync, and the push token is
@@ -79,7 +79,7 @@ namespace CricketApp.Helpers
                         output = "1";
                 }
             }
-            else if (mode == 0)//app load
+            else if (mode == (int)Enums.ProcessMode.InitialSync)//app load
             {
                 // data is the "1"/"0" result of mode -1.
                 if (data == "1")
@@ -135,7 +135,7 @@ namespace CricketApp.Helpers
                 // closed.
                 Application.Current.SavePropertiesAsync();
             }
-            else if (mode == 10)//app load2
+            else if (mode == (int)Enums.ProcessMode.Load_Menu)//app load2
             {
                 List<CricketMode> cricketModes = Database.CricketModeList();
                 List<CricketInfo> cricketInfos = Database.CricketInfoList();
@@ -143,39 +143,39 @@ namespace CricketApp.Helpers
                 RestMaster restMaster = new RestMaster() { CurrentMode = data, CricketModes = cricketModes, CricketInfos = cricketInfos, CricketVideos = cricketVideos };
                 output = JsonConvert.SerializeObject(restMaster);
             }
-            else if (mode == 3)//Calendar
+            else if (mode == (int)Enums.ProcessMode.create_Calendar)//Calendar
             {
                 var jsonObject = JsonConvert.DeserializeObject<CalendarData>(data);
                 NativeHelper.CreatEvent(jsonObject.StartDate, jsonObject.Title, jsonObject.Detail, jsonObject.Location);
             }
-            else if (mode == 2)//Share
+            else if (mode == (int)Enums.ProcessMode.share)//Share
             {
                 var jsonObject = JsonConvert.DeserializeObject<ShareData>(data);
                 NativeHelper.ShareText(jsonObject);
             }
-            else if (mode == 1)//Toast
+            else if (mode == (int)Enums.ProcessMode.Toast_MSG)//Toast
             {
                 NativeHelper.ShowToast(data);
             }
-            else if (mode == 6)//LoadAd
+            else if (mode == (int)Enums.ProcessMode.full_ad)//LoadAd
             {
                 NativeHelper.LoadFullAd(data);
 
             }
-            else if (mode == 100)
+            else if (mode == (int)Enums.ProcessMode.check_connection)
             {
                 output = JsonConvert.SerializeObject(NativeHelper.HasConnection());
             }
-            else if (mode == 92)
+            else if (mode == (int)Enums.ProcessMode.Phone_call)
             {
                 NativeHelper.PhoneCall(data);
             }
-            else if (mode == 7)
+            else if (mode == (int)Enums.ProcessMode.Local_notification)
             {
                 // Fires a local notification 45 seconds from now using the device's local time.
                 NativeHelper.LocalSchedule((DateTime.Now).AddSeconds(45), data, "This is Test", "", "");
             }
-            else if (mode == 93 || mode == 95 || mode == 97)
+            else if (mode == (int)Enums.ProcessMode.fetch_Notification || mode == (int)Enums.ProcessMode.fetch_recentNotification || mode == (int)Enums.ProcessMode.load_Notification)
             {
                 // The mode number itself is passed as the notification query selector.
                 var list = Database.FetchNotification(mode);
@@ -184,7 +184,7 @@ namespace CricketApp.Helpers
                 else
                     output = JsonConvert.SerializeObject("No Data Found");
             }
-            else if (mode == 94)
+            else if (mode == (int)Enums.ProcessMode.save_Notification)
             {
                 // A null or "null" body makes dataList null and the loop throws.
                 var dataList = JsonConvert.DeserializeObject<List<AlertAnnouncement_ServerData>>(data);
@@ -214,7 +214,7 @@ namespace CricketApp.Helpers
                 else
                     output = JsonConvert.SerializeObject("No Data Found");
             }
-            else if (mode == 96)
+            else if (mode == (int)Enums.ProcessMode.Download_data)
             {
                 var jsonObject = JsonConvert.DeserializeObject<HTML_RequestData>(data);
                 HTML_RequestData responseWrapper = new HTML_RequestData();
@@ -241,7 +241,7 @@ namespace CricketApp.Helpers
             {
                 string type = Application.Current.Properties["platformValue"].ToString();
                 // Server device codes: Android 4, Window 3, iOS 2, Native 1, anything else 0.
-                int deviceType = type == "Android" ? 4 : type == "Window" ? 3 : type == "iOS" ? 2 : type == "Native" ? 1 : 0;
+                int deviceType = type == "Android" ? (int)Enums.DeviceType.Android : type == "Window" ? (int)Enums.DeviceType.Window : type == "iOS" ? (int)Enums.DeviceType.IOS : type == "Native" ? (int)Enums.DeviceType.Native : 0;
                 string deviceId = Application.Current.Properties["deviceIdValue"].ToString();
 
                 var SyncDate = DateTime.MinValue;
@@ -383,7 +383,7 @@ namespace CricketApp.Helpers
                 string platform = "";
                 if (Application.Current.Properties.ContainsKey("platformValue"))
                     platform = Application.Current.Properties["platformValue"].ToString();
-                int deviceType = platform == "Android" ? 4 : platform == "Window" ? 3 : platform == "iOS" ? 2 : platform == "Native" ? 1 : 0;
+                int deviceType = platform == "Android" ? (int)Enums.DeviceType.Android : platform == "Window" ? (int)Enums.DeviceType.Window : platform == "iOS" ? (int)Enums.DeviceType.IOS : platform == "Native" ? (int)Enums.DeviceType.Native : 0;
                 var WepostData = JsonConvert.SerializeObject(new MainWrapper() { DeviceId = uniqueId, DeviceToken = deviceToken, DeviceType = deviceType });
                 // siteUrlValue is expected to end with '/' since "updatetoken" is appended
                 // directly.
