@@ -36,7 +36,7 @@ namespace CricketApp.Droid
         protected override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
-            if ((int)Build.VERSION.SdkInt >= 21)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
             {
                 Window.SetBackgroundDrawable(null);
                 Window.AddFlags(WindowManagerFlags.DrawsSystemBarBackgrounds);

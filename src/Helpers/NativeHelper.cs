@@ -105,7 +105,7 @@ namespace CricketApp.Helpers
             MainActivity activity = MainActivity.Current;
             activity.RunOnUiThread(() =>
             {
-                if ((int)Android.OS.Build.VERSION.SdkInt >= 23)
+                if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.M)
                 {
                     if (activity.CheckSelfPermission(Android.Manifest.Permission.AccessFineLocation)
                             != Android.Content.PM.Permission.Granted)

@@ -48,9 +48,16 @@ namespace Android.OS
 
         public static class VERSION
         {
-            public const int SdkInt = 25;
+            public const BuildVersionCodes SdkInt = BuildVersionCodes.NMr1;
             public const string Release = "7.1.1";
         }
+    }
+
+    public enum BuildVersionCodes
+    {
+        Lollipop = 21,
+        M = 23,
+        NMr1 = 25
     }
 
     public static class SystemClock
