@@ -123,9 +123,9 @@ public class MyFirebaseInstanceIdService : FirebaseInstanceIdService
         // Properties to preferences, then pass the token on.
         var refreshedToken = FirebaseInstanceId.Instance.Token;
 
-        SendRegistrationToServer(refreshedToken);
+        StoreRegistrationToken(refreshedToken);
         SubscribeTopics(refreshedToken);
-        // Must follow SendRegistrationToServer, or the new token and WithToken flag would not be
+        // Must follow StoreRegistrationToken, or the new token and WithToken flag would not be
         // written to preferences.
         CricketApp.Helpers.Application.Current.SavePropertiesAsync();
         CricketApp.Helpers.Process.UpdateToken(refreshedToken);
@@ -133,7 +133,7 @@ public class MyFirebaseInstanceIdService : FirebaseInstanceIdService
 
     // Writes the token only into the in-memory Properties, not over the network. Setting
     // "WithToken" to "1" marks that a token is held.
-    void SendRegistrationToServer(string token)
+    void StoreRegistrationToken(string token)
     {
         if (CricketApp.Helpers.Application.Current.Properties.ContainsKey("RegistrationToken"))
         {

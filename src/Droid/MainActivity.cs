@@ -53,7 +53,7 @@ namespace CricketApp.Droid
 
             // Device details are stored before anything reads them, and a version change sets
             // WithUpdate to force a sync.
-            CopyData();
+            StoreDeviceDetails();
             // Skipped on recreation because the fragment manager restores the fragments and
             // Firebase is already running.
             if (savedInstanceState == null)
@@ -72,14 +72,14 @@ namespace CricketApp.Droid
                     var token = instanceId.Token;
                     var resultData = app.GetToken(true);
                     token = instanceId.Token;
-                    var properToken = "";
+                    var storedToken = "";
                     if (Helpers.Application.Current.Properties.ContainsKey("RegistrationToken"))
                     {
-                        properToken = Helpers.Application.Current.Properties["RegistrationToken"].ToString();
+                        storedToken = Helpers.Application.Current.Properties["RegistrationToken"].ToString();
                     }
                     // WithToken is raised only when the token actually changed, so an unchanged
                     // token is not resent.
-                    if (!string.IsNullOrEmpty(token) && token != properToken)
+                    if (!string.IsNullOrEmpty(token) && token != storedToken)
                     {
                         if (Helpers.Application.Current.Properties.ContainsKey("RegistrationToken"))
                             Helpers.Application.Current.Properties["RegistrationToken"] = token;
@@ -113,7 +113,7 @@ namespace CricketApp.Droid
                 }
             }
         }
-        private void CopyData()
+        private void StoreDeviceDetails()
         {
             // The Android ID is used as the device id sent to the server.
             string deviceId = Android.Provider.Settings.Secure.GetString(this.ContentResolver, Android.Provider.Settings.Secure.AndroidId);

@@ -21,13 +21,13 @@ namespace CricketApp.Helpers
 
         public Application()
         {
-            IDictionary<string, object> S = PreferenceManager.GetDefaultSharedPreferences(CricketApp.Droid.MainActivity.Current).All;
+            IDictionary<string, object> stored = PreferenceManager.GetDefaultSharedPreferences(CricketApp.Droid.MainActivity.Current).All;
 
             Properties = new Dictionary<string, object>();
 
-            if (S != null && S.Count > 0)
+            if (stored != null && stored.Count > 0)
             {
-                foreach (var item in S)
+                foreach (var item in stored)
                 {
                     // Every stored value is loaded back as a string, whatever type it was saved
                     // as.

@@ -147,7 +147,7 @@ namespace CricketApp.Helpers
             });
         }
 
-        public static void CreatEvent(DateTime startTime, string title, string description, string location)
+        public static void CreateEvent(DateTime startTime, string title, string description, string location)
         {
             MainActivity activity = MainActivity.Current;
             activity.RunOnUiThread(() =>

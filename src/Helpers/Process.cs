@@ -69,11 +69,11 @@ namespace CricketApp.Helpers
                     }
                     // SyncTime is in hours and must be present here, otherwise the indexer throws.
                     // Example: SyncTime 2 gives 2*60+10 = 130 minutes.
-                    var syncdifference = Convert.ToInt32(Application.Current.Properties["SyncTime"].ToString()) * 60 + 10;
+                    var syncDifference = Convert.ToInt32(Application.Current.Properties["SyncTime"].ToString()) * 60 + 10;
                     // UTC plus 330 minutes matches the offset used when Localdate is stored, so
                     // both sides use the same clock.
-                    var timediffrence = Math.Abs((DateTime.UtcNow.AddMinutes(330) - Localtime).TotalMinutes);
-                    if (timediffrence < syncdifference)
+                    var timeDifference = Math.Abs((DateTime.UtcNow.AddMinutes(330) - Localtime).TotalMinutes);
+                    if (timeDifference < syncDifference)
                         output = "0";
                     else
                         output = "1";
@@ -145,13 +145,13 @@ namespace CricketApp.Helpers
             }
             else if (mode == (int)Enums.ProcessMode.create_Calendar)//Calendar
             {
-                var jsonObject = JsonConvert.DeserializeObject<CalendarData>(data);
-                NativeHelper.CreatEvent(jsonObject.StartDate, jsonObject.Title, jsonObject.Detail, jsonObject.Location);
+                var calendarData = JsonConvert.DeserializeObject<CalendarData>(data);
+                NativeHelper.CreateEvent(calendarData.StartDate, calendarData.Title, calendarData.Detail, calendarData.Location);
             }
             else if (mode == (int)Enums.ProcessMode.share)//Share
             {
-                var jsonObject = JsonConvert.DeserializeObject<ShareData>(data);
-                NativeHelper.ShareText(jsonObject);
+                var shareData = JsonConvert.DeserializeObject<ShareData>(data);
+                NativeHelper.ShareText(shareData);
             }
             else if (mode == (int)Enums.ProcessMode.Toast_MSG)//Toast
             {
@@ -190,7 +190,7 @@ namespace CricketApp.Helpers
                 var dataList = JsonConvert.DeserializeObject<List<AlertAnnouncement_ServerData>>(data);
                 foreach (var item in dataList)
                 {
-                    var data1 = new AlertAnnouncementData()
+                    var notification = new AlertAnnouncementData()
                     {
                         Activated = item.Activated,
                         DateTime = item.DateTime,
@@ -206,7 +206,7 @@ namespace CricketApp.Helpers
                     };
                     // Each server item is saved before the list is read back, so the response
                     // includes the items just received.
-                    Database.SaveNotification(data1, item.ImagePath);
+                    Database.SaveNotification(notification, item.ImagePath);
                 }
                 var list = Database.FetchNotification(mode);
                 if (list != null && list.Count > 0)
@@ -216,16 +216,16 @@ namespace CricketApp.Helpers
             }
             else if (mode == (int)Enums.ProcessMode.Download_data)
             {
-                var jsonObject = JsonConvert.DeserializeObject<HTML_RequestData>(data);
-                HTML_RequestData responseWrapper = new HTML_RequestData();
+                var requestData = JsonConvert.DeserializeObject<HTML_RequestData>(data);
+                HTML_RequestData downloadData = new HTML_RequestData();
                 // The last URL segment becomes the local file name; a URL ending in '/' gives an
                 // empty name.
-                var lastElement = jsonObject.URL.Split('/').LastOrDefault();
+                var lastElement = requestData.URL.Split('/').LastOrDefault();
                 // URL is replaced by the local path returned by the download.
-                responseWrapper.URL = ApiPost.DownloadData(jsonObject.URL, lastElement);
-                responseWrapper.Title = jsonObject.Title;
-                responseWrapper.Subject = jsonObject.Subject;
-                output = JsonConvert.SerializeObject(responseWrapper);
+                downloadData.URL = ApiPost.DownloadData(requestData.URL, lastElement);
+                downloadData.Title = requestData.Title;
+                downloadData.Subject = requestData.Subject;
+                output = JsonConvert.SerializeObject(downloadData);
             }
             return output;
         }
@@ -384,11 +384,11 @@ namespace CricketApp.Helpers
                 if (Application.Current.Properties.ContainsKey("platformValue"))
                     platform = Application.Current.Properties["platformValue"].ToString();
                 int deviceType = platform == "Android" ? (int)Enums.DeviceType.Android : platform == "Window" ? (int)Enums.DeviceType.Window : platform == "iOS" ? (int)Enums.DeviceType.IOS : platform == "Native" ? (int)Enums.DeviceType.Native : 0;
-                var WepostData = JsonConvert.SerializeObject(new MainWrapper() { DeviceId = uniqueId, DeviceToken = deviceToken, DeviceType = deviceType });
+                var postData = JsonConvert.SerializeObject(new MainWrapper() { DeviceId = uniqueId, DeviceToken = deviceToken, DeviceType = deviceType });
                 // siteUrlValue is expected to end with '/' since "updatetoken" is appended
                 // directly.
-                var WepostUrl = Application.Current.Properties["siteUrlValue"].ToString() + "updatetoken";
-                ApiPost.PostData(WepostUrl, "", "", "", "POST", WepostData, false, true, globalTimeout);
+                var postUrl = Application.Current.Properties["siteUrlValue"].ToString() + "updatetoken";
+                ApiPost.PostData(postUrl, "", "", "", "POST", postData, false, true, globalTimeout);
             }
         }
         /// <summary>
