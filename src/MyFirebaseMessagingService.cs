@@ -36,7 +36,6 @@ public class MyFirebaseMessagingService : FirebaseMessagingService
             //Pnr Status
             if (!msg.Data.ContainsKey("pnrtime") && !msg.Data.ContainsKey("pnrstatus"))
             {
-                msg.Data["pnrnumber"].ToString();
                 return;
             } //Pnr Status
             if (msg.Data.ContainsKey("pnrtime"))
@@ -53,7 +52,6 @@ public class MyFirebaseMessagingService : FirebaseMessagingService
 
                     return;
                 }
-                msg.Data["pnrnumber"].ToString();
                 return;
             }
         }//Notification

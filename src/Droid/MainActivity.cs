@@ -67,10 +67,10 @@ namespace CricketApp.Droid
                     // Reuses an existing Firebase app so it is not initialised twice.
                     FirebaseApp app = apps.Count > 0 ? apps[0] : FirebaseApp.InitializeApp(this, options);
                     firebaseAnalytics = FirebaseAnalytics.GetInstance(this);
-                    var crash = FirebaseCrash.GetInstance(app);
+                    FirebaseCrash.GetInstance(app);
                     var instanceId = FirebaseInstanceId.Instance;
                     var token = instanceId.Token;
-                    var resultData = app.GetToken(true);
+                    app.GetToken(true);
                     token = instanceId.Token;
                     var storedToken = "";
                     if (Helpers.Application.Current.Properties.ContainsKey("RegistrationToken"))

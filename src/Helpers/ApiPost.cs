@@ -77,8 +77,7 @@ namespace CricketApp.Helpers
                 // as failure.
                 if (response.IsSuccessStatusCode)
                 {
-                    string responseMessage = await response.Content.ReadAsStringAsync();
-                    pageContent = responseMessage;
+                    pageContent = await response.Content.ReadAsStringAsync();
                 }
             }
             catch (WebException ex)
@@ -91,10 +90,6 @@ namespace CricketApp.Helpers
                         var reader = new StreamReader(stream).ReadToEnd();
                     }
                 }
-                pageContent = "Error";
-            }
-            catch (System.Reflection.AmbiguousMatchException)
-            {
                 pageContent = "Error";
             }
             catch (Exception)
@@ -113,8 +108,7 @@ namespace CricketApp.Helpers
             {
                 using HttpClient client = new HttpClient();
                 var data = client.GetByteArrayAsync(url).Result;
-                var newData = Convert.ToBase64String(data);
-                return "data:image/jpeg;base64," + newData;
+                return "data:image/jpeg;base64," + Convert.ToBase64String(data);
             }
             catch
             {
@@ -131,8 +125,7 @@ namespace CricketApp.Helpers
             {
                 using HttpClient client = new HttpClient();
                 var data = client.GetStringAsync(url).Result;
-                var filePath = NativeHelper.SaveText(fileName, data);
-                return filePath;
+                return NativeHelper.SaveText(fileName, data);
             }
             catch (Exception)
             {

@@ -3,7 +3,6 @@ using System.IO;
 using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
-using System.Web;
 using Android.Content;
 using Android.OS;
 using Android.Widget;
@@ -175,7 +174,6 @@ namespace CricketApp.Helpers
                     Intent email = new Intent(Android.Content.Intent.ActionSend);
                     if (email != null)
                     {
-                        string encodedMessage = HttpUtility.UrlEncode(obj.Message);
                         email.SetType("text/html");
                         email.PutExtra(Intent.ExtraSubject, obj.Subject);
                         email.PutExtra(Intent.ExtraText, Android.Text.Html.FromHtml(obj.Message));
@@ -210,7 +208,6 @@ namespace CricketApp.Helpers
                     Intent email = new Intent(Android.Content.Intent.ActionSend);
                     if (email != null)
                     {
-                        string encodedMessage = HttpUtility.UrlEncode(obj.Message);
                         email.SetType("text/plain");
                         email.PutExtra(Intent.ExtraSubject, obj.Subject);
                         email.PutExtra(Intent.ExtraText, obj.Message);
@@ -264,8 +261,6 @@ namespace CricketApp.Helpers
 
         public static void LoadFullAd(string id)
         {
-            var idnew = id;
-
             var loadedtimer = Math.Abs((DateTime.UtcNow.AddMinutes(330) - adLoadedTime).TotalSeconds);
             int retryVal = int.Parse(Application.Current.Properties["AdRetry"].ToString());
             if (loadedtimer >= retryVal)
@@ -287,7 +282,7 @@ namespace CricketApp.Helpers
             }
 
 
-               LogFireAnalytics(idnew);
+            LogFireAnalytics(id);
         }
 
         public static void LoadBannerAd(Android.Views.View view)
@@ -327,7 +322,7 @@ namespace CricketApp.Helpers
                 adView.LayoutParameters = new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
                 bannerContainer.AddView(adView);
             }
-            catch (Exception ex) {
+            catch (Exception) {
             
             }
         }
@@ -474,7 +469,7 @@ namespace CricketApp.Helpers
 
         private string ProcessData(int mode, string data)
         {
-        	 FrameLayout frame = MainActivity.Current.FindViewById<FrameLayout>(Resource.Id.my_web_frame);
+            FrameLayout frame = MainActivity.Current.FindViewById<FrameLayout>(Resource.Id.my_web_frame);
             Android.Webkit.WebView webView = frame.FindViewById<Android.Webkit.WebView>(Resource.Id.webView);
             data = !string.IsNullOrEmpty(data) ? WebUtility.UrlDecode(data) : data;
             string response = "";
@@ -513,7 +508,7 @@ namespace CricketApp.Helpers
             else
             {
                 cts = new CancellationTokenSource();
-                var task1 = Task.Factory.StartNew((object stateObject) =>
+                Task.Factory.StartNew((object stateObject) =>
                 {
                     try
                     {
@@ -526,7 +521,7 @@ namespace CricketApp.Helpers
                             MainActivity.Current.RunOnUiThread(() => { webView.EvaluateJavascript(string.Format("javascript: CS2JS({0},'{1}');", mode, response), null); });
                         }
                     }
-                    catch (OperationCanceledException ocex)
+                    catch (OperationCanceledException)
                     {
                     }
                 }, cts.Token, cts.Token);

@@ -173,7 +173,7 @@ namespace CricketApp.Helpers
             else if (mode == (int)Enums.ProcessMode.Local_notification)
             {
                 // Fires a local notification 45 seconds from now using the device's local time.
-                NativeHelper.LocalSchedule((DateTime.Now).AddSeconds(45), data, "This is Test", "", "");
+                NativeHelper.LocalSchedule(DateTime.Now.AddSeconds(45), data, "This is Test", "", "");
             }
             else if (mode == (int)Enums.ProcessMode.fetch_Notification || mode == (int)Enums.ProcessMode.fetch_recentNotification || mode == (int)Enums.ProcessMode.load_Notification)
             {
